@@ -15,6 +15,26 @@ namespace Tests
             return (ApplicationSettingsBase)Activator.CreateInstance(settings.GetType());
         }
 
+        // Calls each profile callback and gives the static events raised, in order, with their data.
+        internal static string RaiseEachCallback(ModuleAppSettings appSettings)
+        {
+            var raised = "";
+            var events = new[] { "ProfileChanged", "ProfileUpdated", "ProfileSaving", "LatestProfileModified" }
+                .Select(name => appSettings.GetType().GetEvent(name)).ToList();
+            var handlers = events.Select(e => e.EventHandlerType == typeof(EventHandler)
+                ? (Delegate)new EventHandler((s, a) => raised += e.Name + ";")
+                : new EventHandler<EventArgs<string>>((s, a) => raised += e.Name + " " + a.Data + ";")).ToList();
+            for (int i = 0; i < events.Count; i++)
+                events[i].AddEventHandler(null, handlers[i]);
+            appSettings.ProfileChangedCallback("Studio");
+            appSettings.ProfileUpdatedCallback("Shop");
+            appSettings.ProfileSavingCallback();
+            appSettings.LatestProfileModifiedCallback();
+            for (int i = 0; i < events.Count; i++)
+                events[i].RemoveEventHandler(null, handlers[i]);
+            return raised;
+        }
+
         [Fact]
         public void PresetsComeFromTheDefaultsSavedOnTheFirstRun()
         {
@@ -43,24 +63,7 @@ namespace Tests
             Assert.Equal(new[] { "Enabled", "Mode", "Preset", "ProcessPreview", "Presets" }, appSettings.ConfigSettings.Keys);
             Assert.All(appSettings.ConfigSettings.Values, type => Assert.Equal(SettingsType.ModuleGeneral, type));
 
-            var raised = "";
-            EventHandler<EventArgs<string>> changed = (s, e) => raised += "changed " + e.Data + ";";
-            EventHandler<EventArgs<string>> updated = (s, e) => raised += "updated " + e.Data + ";";
-            EventHandler saving = (s, e) => raised += "saving;";
-            EventHandler modified = (s, e) => raised += "modified;";
-            BackgroundCorrectionAppSettings.ProfileChanged += changed;
-            BackgroundCorrectionAppSettings.ProfileUpdated += updated;
-            BackgroundCorrectionAppSettings.ProfileSaving += saving;
-            BackgroundCorrectionAppSettings.LatestProfileModified += modified;
-            appSettings.ProfileChangedCallback("Studio");
-            appSettings.ProfileUpdatedCallback("Shop");
-            appSettings.ProfileSavingCallback();
-            appSettings.LatestProfileModifiedCallback();
-            BackgroundCorrectionAppSettings.ProfileChanged -= changed;
-            BackgroundCorrectionAppSettings.ProfileUpdated -= updated;
-            BackgroundCorrectionAppSettings.ProfileSaving -= saving;
-            BackgroundCorrectionAppSettings.LatestProfileModified -= modified;
-            Assert.Equal("changed Studio;updated Shop;saving;modified;", raised);
+            Assert.Equal("ProfileChanged Studio;ProfileUpdated Shop;ProfileSaving;LatestProfileModified;", RaiseEachCallback(appSettings));
 
             var settings = appSettings.ModuleSettings;
             Assert.Same(settings, new BackgroundCorrectionAppSettings().ModuleSettings);
