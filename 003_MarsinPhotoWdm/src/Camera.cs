@@ -77,6 +77,8 @@ namespace Mars.inPhoto.Wdm
                 if (IsCameraAlive)
                     return;
 
+                // The session ends here, so the watchdog must not report it again.
+                timer.Stop();
                 var disconnectedError = new VideoSourceErrorEventArgs("Camera device is disconnected");
                 // The error is raised under syncRoot, so PlayingFinished subscribers run while
                 // holding the lock.
