@@ -1,6 +1,7 @@
 // Stand-in for Emgu CV, which no registry serves here: a managed 8-bit image with only the
 // members that the background correction module calls. It converts BGR to HLS and back as
-// OpenCV does for 8-bit images (hue halved to 0-179, lightness and saturation on 0-255).
+// OpenCV does for 8-bit images (hue halved to 0-179, lightness and saturation on 0-255), and
+// BGR to gray by the usual luma weights.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -40,7 +41,8 @@ namespace Emgu.CV
                 for (int i = 0; i < bgr.Length; i += 3)
                     HlsConversion.FromBgr(bgr, data, i);
             else
-                throw new NotSupportedException("Only Bgr and Hls images are made from a Bitmap");
+                for (int i = 0; i < data.Length; i++)
+                    data[i] = (byte)Math.Round(0.114 * bgr[i * 3] + 0.587 * bgr[i * 3 + 1] + 0.299 * bgr[i * 3 + 2]);
         }
 
         public Bitmap Bitmap
@@ -54,7 +56,8 @@ namespace Emgu.CV
                     for (int i = 0; i < bgr.Length; i += 3)
                         HlsConversion.ToBgr(data, bgr, i);
                 else
-                    throw new NotSupportedException("Only Bgr and Hls images give a Bitmap");
+                    for (int i = 0; i < bgr.Length; i++)
+                        bgr[i] = data[i / 3];
                 return WriteBgr(bgr, width, height);
             }
         }
