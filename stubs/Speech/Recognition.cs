@@ -27,8 +27,16 @@ namespace System.Speech.Recognition
 
         public event EventHandler<SpeechRecognizedEventArgs> SpeechRecognized;
 
+        /// <summary>
+        /// From now on each line of the standard input is heard; it is recognised only while
+        /// recognition runs.
+        /// </summary>
         public void SetInputToDefaultAudioDevice()
         {
+            if (listener != null)
+                return;
+            listener = new Thread(Listen) { IsBackground = true, Name = "Speech input" };
+            listener.Start();
         }
 
         public void LoadGrammar(Grammar grammar)
@@ -47,13 +55,6 @@ namespace System.Speech.Recognition
         {
             mode = recognizeMode;
             recognizing = true;
-            // One thread reads the input; it ends when the input does and is started again on the
-            // next call.
-            if (listener == null || !listener.IsAlive)
-            {
-                listener = new Thread(Listen) { IsBackground = true, Name = "Speech input" };
-                listener.Start();
-            }
         }
 
         public void RecognizeAsyncCancel()
