@@ -52,7 +52,8 @@ namespace WdmCaptureExample
                 return 1;
             }
             foreach (var file in Directory.GetFiles(args[0]).Except(before))
-                Console.WriteLine("Captured {0} with {1} at {2}", file, camera.Name, controller.PreviewFrameSize.Format());
+                using (var photo = new Bitmap(file))
+                    Console.WriteLine("Captured {0} from {1} at {2}", file, camera.Name, photo.Size.Format());
             return 0;
         }
     }
