@@ -9,7 +9,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
-using AForge.Video;
 
 namespace AForge.Video.DirectShow
 {
