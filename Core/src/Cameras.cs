@@ -27,27 +27,10 @@ namespace Mars.inPhoto.Core
     }
 
     /// <summary>
-    /// A camera that a driver module runs: it starts, delivers frames and reports when it stops.
+    /// A camera that a driver module runs; the module drives it through its own class.
     /// </summary>
     public interface ICamera
     {
-        string ID { get; }
-
-        string DisplayName { get; }
-
-        Size FrameSize { get; }
-
-        bool IsRunning { get; }
-
-        event EventHandler<NewFrameEventArgs> NewFrame;
-
-        event EventHandler<PlayingStartedEventArgs> PlayingStarted;
-
-        event EventHandler<PlayingFinishedEventArgs> PlayingFinished;
-
-        void Start();
-
-        void Stop();
     }
 
     public class NewFrameEventArgs : EventArgs

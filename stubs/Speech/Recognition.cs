@@ -10,7 +10,6 @@ namespace System.Speech.Recognition
 {
     public enum RecognizeMode
     {
-        Single,
         Multiple
     }
 
@@ -18,7 +17,6 @@ namespace System.Speech.Recognition
     {
         private readonly List<Grammar> grammars = new List<Grammar>();
         private volatile bool recognizing;
-        private RecognizeMode mode;
         private Thread listener;
 
         public SpeechRecognitionEngine(CultureInfo culture)
@@ -53,7 +51,6 @@ namespace System.Speech.Recognition
 
         public void RecognizeAsync(RecognizeMode recognizeMode)
         {
-            mode = recognizeMode;
             recognizing = true;
         }
 
@@ -80,8 +77,6 @@ namespace System.Speech.Recognition
             if (heard == null)
                 return;
 
-            if (mode == RecognizeMode.Single)
-                recognizing = false;
             var handler = SpeechRecognized;
             if (handler != null)
                 handler(this, new SpeechRecognizedEventArgs(new RecognitionResult(heard.Text, heard.Value)));
