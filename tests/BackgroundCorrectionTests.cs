@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using BackgroundCorrection;
+using Emgu.CV;
+using Emgu.CV.Structure;
 using Xunit;
 
 namespace Tests
@@ -79,6 +81,25 @@ namespace Tests
             AssertWhite(byAverage.Bitmap.GetPixel(50, 5));
             Assert.InRange(byAverage.Bitmap.GetPixel(1, 20).R, 200, 240);
             Assert.True(byAverage.Bitmap.GetPixel(30, 20).GetBrightness() < 0.7f);
+
+            var blackBand = new BackgroundCorrector { Bitmap = Photo(Color.FromArgb(180, 180, 180), 180) };
+            blackBand.NormalizeBySides(BackgroundCorrector.NormalizationShift);
+            AssertWhite(blackBand.Bitmap.GetPixel(50, 5));
+        }
+
+        [Fact]
+        public void TheCornerAverageMeasuresAllFourCorners()
+        {
+            var bitmap = new Bitmap(10, 10);
+            using (var g = Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.Black);
+                g.FillRectangle(Brushes.White, 5, 5, 5, 5);
+            }
+            var lightness = new Image<Gray, byte>(bitmap);
+
+            Assert.Equal(255 / 4.0, Normalization.CalculateAvgLightnessByCorners(lightness), 3);
+            Assert.Equal(new Size(10, 10), lightness.Size);
         }
 
         [Fact]

@@ -84,8 +84,9 @@ namespace BackgroundCorrection
         static void NormalizeLightness(Image<Gray, byte> image, double target, double shift)
         {
             // Stretches so that the reference lightness plus shift maps to 255. Example: target
-            // 200, shift -4 gives factor 255/196 ≈ 1.30, so 196 and above saturate at 255.
-            var factor = 0xff / (target + shift);
+            // 200, shift -4 gives factor 255/196 ≈ 1.30, so 196 and above saturate at 255. The
+            // divisor is kept at one level or more, so a near-black reference saturates all but 0.
+            var factor = 0xff / Math.Max(target + shift, 1);
             var lut = new byte[256, 1];
             for (int i = 0; i < 256; i++)
                 lut[i, 0] = (byte)Math.Min((i * factor), 0xff);

@@ -30,18 +30,19 @@ namespace BackgroundCorrection
             const int shift = WindowSize;
 
             double result = 0;
+            var size = source.Size;
             // Each corner window must fit inside the image, so images smaller than 5x5 are not
             // supported.
             source.ROI = new Rectangle(0, 0, WindowSize, WindowSize);
             result += source.GetAverage().Intensity;
 
-            source.ROI = new Rectangle(source.Width - shift, 0, WindowSize, WindowSize);
+            source.ROI = new Rectangle(size.Width - shift, 0, WindowSize, WindowSize);
             result += source.GetAverage().Intensity;
 
-            source.ROI = new Rectangle(0, source.Height - shift, WindowSize, WindowSize);
+            source.ROI = new Rectangle(0, size.Height - shift, WindowSize, WindowSize);
             result += source.GetAverage().Intensity;
 
-            source.ROI = new Rectangle(source.Width - shift, source.Height - shift,
+            source.ROI = new Rectangle(size.Width - shift, size.Height - shift,
                 WindowSize, WindowSize);
             result += source.GetAverage().Intensity;
 
