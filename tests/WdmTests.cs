@@ -96,8 +96,18 @@ namespace Tests
             Assert.Null(controller.CurrentCameraID);
         }
 
+        // The stand-in device runs on a thread named after its moniker.
+        static bool DeviceThreadRuns()
+        {
+            return Directory.GetDirectories("/proc/self/task").Any(task =>
+            {
+                try { return File.ReadAllText(Path.Combine(task, "comm")).StartsWith("@device"); }
+                catch (IOException) { return false; }
+            });
+        }
+
         [Fact]
-        public void ADeviceThatNeverAnswersEndsOnceWithACameraError()
+        public void ADeviceThatNeverAnswersEndsOnceWithACameraErrorAndIsReleased()
         {
             StandInCamera.Plugged = false;
             controller.ConnectCamera(camera);
@@ -106,6 +116,7 @@ namespace Tests
             Assert.Equal("Camera error: Camera device is disconnected", NextEvent());
             Assert.False(controller.IsCameraConnected);
             Assert.Null(NextEvent(700));
+            Assert.True(SpinWait.SpinUntil(() => !DeviceThreadRuns(), 3000));
         }
 
         [Fact]

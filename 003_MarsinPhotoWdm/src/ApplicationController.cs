@@ -92,8 +92,12 @@ namespace Mars.inPhoto.Wdm
         private void CameraOnPlayingFinished(PlayingFinishedEventArgs eventArgs)
         {
             // After a finished session the reference is dropped, so IsCameraConnected turns false
-            // and a later Stop does not dispose it.
+            // and a later Stop does not dispose it. The camera is disposed on the thread pool, as
+            // this may run on the device thread that Dispose waits for, or under the camera's lock.
+            var finished = camera;
             camera = null;
+            if (finished != null)
+                Observable.Start(finished.Dispose);
             if (eventArgs.Error == null)
                 OnCameraDisconnected();
             else
