@@ -30,7 +30,7 @@ namespace Mars.inPhoto.Wdm
         
         public override string CurrentCameraID
         {
-            get { return camera == null ? (string) null : camera.ID; }
+            get { return camera == null ? null : camera.ID; }
         }
 
         public override bool IsCameraConnected

@@ -67,9 +67,7 @@ namespace Mars.inPhoto.Wdm
 
                 // Any frame received so far counts as alive, so after the first frame this check
                 // always returns early.
-                int framesReceived = cameraDevice.FramesReceived;
-                bool isCameraWorks = framesReceived > 0;
-                if (isCameraWorks)
+                if (cameraDevice.FramesReceived > 0)
                     return;
 
                 // With no frames yet, probing the filter tells a slow device apart from one that
@@ -118,12 +116,10 @@ namespace Mars.inPhoto.Wdm
         {
             get
             {
-                bool ret;
                 lock (syncRoot)
                 {
-                    ret = cameraDevice != null && cameraDevice.IsRunning;
+                    return cameraDevice != null && cameraDevice.IsRunning;
                 }
-                return ret;
             }
         }
 
@@ -313,7 +309,7 @@ namespace Mars.inPhoto.Wdm
             }
         }
 
-        #region IDispose
+        #region IDisposable
 
         public void Dispose()
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using AForge.Video.DirectShow;
+using Mars.Common.Logging;
 using Mars.inPhoto.Core;
 
 namespace Mars.inPhoto.Wdm
@@ -24,14 +25,14 @@ namespace Mars.inPhoto.Wdm
             }
             catch (ApplicationException e)
             {
-                Common.Logging.Log.ErrorFormat("Error reading camera list: {0}", e);
+                Log.ErrorFormat("Error reading camera list: {0}", e);
                 // Cameras added before the failure are discarded so the result is all or nothing.
                 list.Clear();
             }
             if (list.Count > 0)
-                Common.Logging.Log.DebugFormat("Found cameras: {0}", string.Join(", ", list.Select(e => e.Name)));
+                Log.DebugFormat("Found cameras: {0}", string.Join(", ", list.Select(e => e.Name)));
             else
-                Common.Logging.Log.Debug("No cameras found");
+                Log.Debug("No cameras found");
             return list.AsReadOnly();
         }
     }
