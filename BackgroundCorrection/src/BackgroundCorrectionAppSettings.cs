@@ -30,11 +30,11 @@ namespace BackgroundCorrection
             // Collects property names of the module settings class, so a renamed setting must also
             // be renamed here.
             var settingsGlobal = PropertiesFor<Properties.Settings>()
-                .Property(@_ => @_.Enabled)
-                .Property(@_ => @_.Mode)
-                .Property(@_ => @_.Preset)
-                .Property(@_ => @_.ProcessPreview)
-                .Property(@_ => @_.Presets)
+                .Property(_ => _.Enabled)
+                .Property(_ => _.Mode)
+                .Property(_ => _.Preset)
+                .Property(_ => _.ProcessPreview)
+                .Property(_ => _.Presets)
                 .GetNames();
 
             // Marks the listed properties as general module settings rather than profile-specific

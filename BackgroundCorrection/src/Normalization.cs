@@ -27,8 +27,6 @@ namespace BackgroundCorrection
 
         public static double CalculateAvgLightnessByCorners(Image<Gray, byte> source)
         {
-            const int shift = WindowSize;
-
             double result = 0;
             var size = source.Size;
             // Each corner window must fit inside the image, so images smaller than 5x5 are not
@@ -36,13 +34,13 @@ namespace BackgroundCorrection
             source.ROI = new Rectangle(0, 0, WindowSize, WindowSize);
             result += source.GetAverage().Intensity;
 
-            source.ROI = new Rectangle(size.Width - shift, 0, WindowSize, WindowSize);
+            source.ROI = new Rectangle(size.Width - WindowSize, 0, WindowSize, WindowSize);
             result += source.GetAverage().Intensity;
 
-            source.ROI = new Rectangle(0, size.Height - shift, WindowSize, WindowSize);
+            source.ROI = new Rectangle(0, size.Height - WindowSize, WindowSize, WindowSize);
             result += source.GetAverage().Intensity;
 
-            source.ROI = new Rectangle(size.Width - shift, size.Height - shift,
+            source.ROI = new Rectangle(size.Width - WindowSize, size.Height - WindowSize,
                 WindowSize, WindowSize);
             result += source.GetAverage().Intensity;
 
@@ -54,8 +52,6 @@ namespace BackgroundCorrection
 
         public static double CalculateMinLightnessByCorners(Image<Gray, byte> source)
         {
-            const int shift = WindowSize;
-
             // Starts above any byte value so the first window's minimum always wins.
             double result = 256;
             var mms = new ImageStatsMinMax();
@@ -65,17 +61,17 @@ namespace BackgroundCorrection
             source.ROI = Rectangle.Empty;
             result = Math.Min(mms.MinValues[0], result);
 
-            source.ROI = new Rectangle(source.Width - shift, 0, WindowSize, WindowSize);
+            source.ROI = new Rectangle(source.Width - WindowSize, 0, WindowSize, WindowSize);
             mms.Calculate(source);
             source.ROI = Rectangle.Empty;
             result = Math.Min(mms.MinValues[0], result);
 
-            source.ROI = new Rectangle(0, source.Height - shift, WindowSize, WindowSize);
+            source.ROI = new Rectangle(0, source.Height - WindowSize, WindowSize, WindowSize);
             mms.Calculate(source);
             source.ROI = Rectangle.Empty;
             result = Math.Min(mms.MinValues[0], result);
 
-            source.ROI = new Rectangle(source.Width - shift, source.Height - shift, 
+            source.ROI = new Rectangle(source.Width - WindowSize, source.Height - WindowSize, 
                 WindowSize, WindowSize);
             mms.Calculate(source);
             source.ROI = Rectangle.Empty;
