@@ -50,10 +50,10 @@ namespace Mars.inPhoto.Voice
 				available = false;
 				return;
 			}
-			InitSyntheser();
+			InitSynthesizer();
 		}
 
-		private void InitSyntheser()
+		private void InitSynthesizer()
 		{
 			try
 			{
